@@ -44,7 +44,7 @@ namespace Bulma
 		internal static void CreatePrefabs()
         {
 			// car
-			car = Utils.NewBuffDef("TURBO", false, false);
+			car = Utils.NewBuffDef("TURBO", false, false, Assets.Load<Sprite>("carIcon"), Color.white);
 
 			// The false argument skips network registration for this visual-only clone.
 			laserTracer = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/Base/Golem/TracerGolem.prefab"), "LaserTracer", false);

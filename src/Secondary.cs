@@ -99,10 +99,12 @@ namespace Bulma
             {
                 if (laserEffectEnd)
                 {
+                    laserEffectEnd.position = raycastHit.point;
                 }
             }
             else if (laserEffectEnd)
             {
+                laserEffectEnd.position = aimRay.GetPoint(laserMaxDistance);
             }
         }
 
@@ -169,8 +171,7 @@ namespace Bulma
             // Sprinting is forced off every tick while the laser is active.
             characterBody.isSprinting = false;
 
-            // stopwatch is never increased in this class, so this branch fires only while
-            // stopwatch is at least fireFrequency.
+            stopwatch += Time.fixedDeltaTime;
             if (stopwatch >= fireFrequency)
             {
                 stopwatch = 0f;

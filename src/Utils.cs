@@ -106,6 +106,22 @@ namespace Bulma
         }
 
         /// <summary>
+        /// Creates and adds a new dragon ball ItemDef, named with dbCount. It has no tier, so it
+        /// never shows up in chests; only kills drop it.
+        /// </summary>
+        /// <returns>The new ItemDef.</returns>
+        public static ItemDef NewDragonBall()
+        {
+            ItemDef itemDef = ScriptableObject.CreateInstance<ItemDef>();
+            itemDef.name = "DragonBall" + dbCount++;
+            itemDef.nameToken = "BULMA_DRAGONBALL_ITEM_NAME";
+            itemDef.descriptionToken = "BULMA_DRAGONBALL_ITEM_DESCRIPTION";
+            itemDef.deprecatedTier = ItemTier.NoTier;
+            ContentAddition.AddItemDef(itemDef);
+            return itemDef;
+        }
+
+        /// <summary>
         /// Adds a ObjectScaleCurve component to a target GameObject. Use before destroy.
         /// </summary>
         /// <param name="target">The GameObject to be added to.</param>
