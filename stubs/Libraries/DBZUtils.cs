@@ -21,7 +21,7 @@ namespace DBZUtils
 
     public static class DBZSurvivorCatalog
     {
-        public static readonly Dictionary<string, DBZSurvivorDef> defs = new Dictionary<string, DBZSurvivorDef>();
+        internal static readonly Dictionary<string, DBZSurvivorDef> defs = new Dictionary<string, DBZSurvivorDef>();
 
         public static void AddDBZSurvivorDef(string bodyNameToken, DBZSurvivorDef def) => defs[bodyNameToken] = def;
     }

@@ -8,7 +8,7 @@ public static class AkSoundEngine
 {
     static uint lastPlayingId;
     /// <summary>Playing ids that have been posted and not stopped.</summary>
-    public static readonly HashSet<uint> playing = new HashSet<uint>();
+    static readonly HashSet<uint> playing = new HashSet<uint>();
 
     public static uint PostEvent(uint eventId, GameObject gameObject) => Post(eventId.ToString());
 

@@ -83,7 +83,7 @@ namespace R2API
     {
         public static class SoundBanks
         {
-            public static readonly List<byte[]> banks = new List<byte[]>();
+            static readonly List<byte[]> banks = new List<byte[]>();
 
             public static uint Add(byte[] bank)
             {

@@ -83,7 +83,6 @@ namespace StandIn
             }
             foreach (Component c in live) if (!c.destroyed && c.gameObject.inWorld && c.gameObject.activeInHierarchy) Send(c, "FixedUpdate");
             foreach (Component c in live) if (!c.destroyed && c.gameObject.inWorld && c.gameObject.activeInHierarchy) Send(c, "Update");
-            Time.time += Time.fixedDeltaTime;
         }
 
         public static void Run(float seconds)

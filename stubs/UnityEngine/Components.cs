@@ -10,7 +10,7 @@ namespace UnityEngine
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         /// <summary>The state last played on each layer.</summary>
-        public readonly Dictionary<string, string> layerStates = new Dictionary<string, string>();
+        internal readonly Dictionary<string, string> layerStates = new Dictionary<string, string>();
         public RuntimeAnimatorController runtimeAnimatorController;
 
         public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;

@@ -133,7 +133,6 @@ namespace UnityEngine
     {
         public static float fixedDeltaTime = 1f / 60f;
         public static float deltaTime = 1f / 60f;
-        public static float time;
     }
 
     public static class Physics
