@@ -41,7 +41,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object
         {
             if (original is GameObject go) return (T)(Object)World.Copy(go, go.name + "(Clone)", false);
-            if (original is Component c) return (T)(Object)World.Copy(c.gameObject, c.name + "(Clone)", false).GetComponent(c.GetType());
             if (original is Material material) return (T)(Object)new Material(material) { name = material.name + "(Clone)" };
             var copy = (T)original.MemberwiseClone();
             copy.name = original.name + "(Clone)";
@@ -72,8 +71,6 @@ namespace UnityEngine
         internal bool activeSelfFlag = true;
         internal bool prefab;
         public int layer;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)
         {
@@ -140,7 +137,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => transform.GetComponent<T>();
-        public Component GetComponent(Type type) => transform.GetComponent(type);
         public T[] GetComponents<T>() => transform.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
@@ -158,8 +154,6 @@ namespace UnityEngine
             foreach (Component c in gameObject.components) if (c is T t) return t;
             return default;
         }
-
-        public Component GetComponent(Type type) => gameObject.components.FirstOrDefault(type.IsInstanceOfType);
 
         public T[] GetComponents<T>() => gameObject.components.OfType<T>().ToArray();
 
