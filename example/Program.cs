@@ -33,12 +33,12 @@ static class Program
             Console.WriteLine("> " + line.Trim());
             switch (words[0])
             {
-                case "m1": Hold(Game.Button.Primary, number(0)); break;
-                case "m2": Hold(Game.Button.Secondary, number(0)); break;
-                case "shift": Hold(Game.Button.Utility, number(0)); break;
-                case "r": Hold(Game.Button.Special, number(0)); break;
-                case "jump": Hold(Game.Button.Jump, number(0)); break;
-                case "w": Hold(Game.Button.Forward, number(0)); break;
+                case "m1": Game.Hold(Game.Button.Primary, number(0)); break;
+                case "m2": Game.Hold(Game.Button.Secondary, number(0)); break;
+                case "shift": Game.Hold(Game.Button.Utility, number(0)); break;
+                case "r": Game.Hold(Game.Button.Special, number(0)); break;
+                case "jump": Game.Hold(Game.Button.Jump, number(0)); break;
+                case "w": Game.Hold(Game.Button.Forward, number(0)); break;
                 case "wait": Game.Wait(number(1)); break;
                 case "enemy": Game.SpawnEnemy(number(100)); break;
                 case "hurt": Game.Hurt(number(0)); break;
@@ -54,14 +54,15 @@ static class Program
         }
     }
 
-    static void Hold(Game.Button button, float seconds) => Game.Hold(button, Math.Max(1, World.Ticks(seconds)));
+    static (string, GenericSkill)[] Slots(SkillLocator skills) =>
+        new[] { ("primary", skills.primary), ("secondary", skills.secondary), ("utility", skills.utility), ("special", skills.special) };
 
     static void PrintContent(SurvivorDef survivor)
     {
         var skills = survivor.bodyPrefab.GetComponent<SkillLocator>();
         Console.WriteLine($"survivor {Language.Get(survivor.cachedName)}: body {survivor.bodyPrefab.name}, display {survivor.displayPrefab.name}");
         Console.WriteLine($"  passive {Language.Get(skills.passiveSkill.skillNameToken)}");
-        foreach (var (slot, skill) in new[] { ("primary", skills.primary), ("secondary", skills.secondary), ("utility", skills.utility), ("special", skills.special) })
+        foreach (var (slot, skill) in Slots(skills))
             Console.WriteLine($"  {slot} {Language.Get(skill.skillFamily.variants[0].skillDef.skillNameToken)}");
         foreach (ItemDef item in Catalog.items)
             Console.WriteLine($"item {item.name}: {Language.Get(item.nameToken)}{(item.hidden ? " (hidden)" : "")}");
@@ -88,7 +89,7 @@ static class Program
         Console.WriteLine($"  buffs: {string.Join(", ", body.activeBuffs.Select(b => $"{b.Key.name} x{b.Value}").DefaultIfEmpty("none"))}");
         Console.WriteLine($"  items: {string.Join(", ", body.inventory.items.Select(i => $"{i.Key.name} x{i.Value}").DefaultIfEmpty("none"))}");
         var skills = body.GetComponent<SkillLocator>();
-        foreach (var (slot, skill) in new[] { ("primary", skills.primary), ("secondary", skills.secondary), ("utility", skills.utility), ("special", skills.special) })
+        foreach (var (slot, skill) in Slots(skills))
             Console.WriteLine($"  {slot} {Language.Get(skill.skillDef.skillNameToken)} {skill.stock} of {skill.maxStock}");
         Console.WriteLine($"  machines: {string.Join(", ", body.GetComponents<EntityStateMachine>().Select(m => $"{m.customName} {m.state?.GetType().Name}"))}");
         Transform model = body.GetComponent<ModelLocator>().modelTransform;

@@ -38,7 +38,7 @@ namespace Bulma.Tests
             return body;
         }
 
-        public static void Press(Game.Button button, float seconds = 0f) => Game.Hold(button, System.Math.Max(1, World.Ticks(seconds)));
+        public static void Press(Game.Button button, float seconds = 0f) => Game.Hold(button, seconds);
 
         public static string[] Lines(string prefix) => Log.lines.Where(l => l.StartsWith(prefix)).ToArray();
 

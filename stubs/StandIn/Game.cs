@@ -127,10 +127,10 @@ namespace StandIn
             player.healthComponent.TakeDamage(new DamageInfo { attacker = attacker ? attacker.gameObject : null, damage = amount, position = player.corePosition });
         }
 
-        /// <summary>Holds a button for that many ticks, then lets go for one.</summary>
-        public static void Hold(Button button, int ticks)
+        /// <summary>Holds a button that long (at least one tick), then lets go for one tick.</summary>
+        public static void Hold(Button button, float seconds)
         {
-            for (int i = 0; i < ticks; i++) Step(button);
+            for (int i = 0, n = Math.Max(1, World.Ticks(seconds)); i < n; i++) Step(button);
             Step(null);
         }
 

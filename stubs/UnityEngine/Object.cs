@@ -122,7 +122,7 @@ namespace UnityEngine
         {
             if (activeSelfFlag == value) return;
             bool world = inWorld, wasActive = activeInHierarchy;
-            var before = world ? GetComponentsInChildren<Component>(true).Where(c => c.gameObject.activeInHierarchy).ToList() : null;
+            Component[] before = world && wasActive ? GetComponentsInChildren<Component>(false) : null;
             activeSelfFlag = value;
             if (!world || wasActive == activeInHierarchy) return;
             Log.Write((value ? "shown " : "hidden ") + name);
