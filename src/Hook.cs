@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using R2API;
 using UnityEngine;
 using RoR2;
@@ -78,8 +79,7 @@ namespace Bulma
         }
 
         /// <summary>
-        /// Every holder on the victim rolls separately, so an attacker with several holders gets
-        /// several rolls.
+        /// Every holder on the victim rolls separately, so each attacker gets one roll.
         /// </summary>
         private static void GlobalEventManager_onCharacterDeathGlobal(DamageReport damageReport)
         {
@@ -90,7 +90,7 @@ namespace Bulma
                 {
                     foreach (var holder in holders)
                     {
-                        var attacker = holder.attacker.GetComponent<CharacterBody>();
+                        var attacker = holder.attacker ? holder.attacker.GetComponent<CharacterBody>() : null;
                         if (attacker && attacker.inventory)
                         {
                             List<ItemDef> notGotten = new List<ItemDef>();
@@ -107,10 +107,10 @@ namespace Bulma
                             // An attacker who already holds every orb type gets no drop.
                             if (gotten.Count > 0)
                             {
-                                // RangeInt gives 0 to 99 and the test is <=, so a value of 0 still
-                                // drops 1% of the time and 99 or more always drops. The drop is
-                                // one missing type, launched upward at speed 20.
-                                if (RoR2Application.rng.RangeInt(0, 100) <= MainPlugin.dragonballPercentage.Value)
+                                // RangeInt gives 0 to 99, so a value of 0 never drops and 100 or
+                                // more always drops. The drop is one missing type, launched upward
+                                // at speed 20.
+                                if (RoR2Application.rng.RangeInt(0, 100) < MainPlugin.dragonballPercentage.Value)
                                     PickupDropletController.CreatePickupDroplet(PickupCatalog.FindPickupIndex(gotten.Count == 1 ? gotten[0].itemIndex : gotten[RoR2Application.rng.RangeInt(0, gotten.Count)].itemIndex), damageReport.victimBody.corePosition, Vector3.up * 20);
                             }
                         }
@@ -129,10 +129,8 @@ namespace Bulma
             {
                 if (attacker.GetComponent<BulmaBehaviour>())
                 {
-                    var holder = self.gameObject.GetComponent<BulmaDamageHolder>();
-                    // GetComponent sees only the first holder, so hits from different attackers
-                    // can add several holders to one victim.
-                    if (!holder || (holder && holder.attacker && holder.attacker != attacker))
+                    // One holder for each attacker, however often it hits.
+                    if (!self.gameObject.GetComponents<BulmaDamageHolder>().Any(holder => holder.attacker == attacker))
                     {
                         var newHolder = self.gameObject.AddComponent<BulmaDamageHolder>();
                         newHolder.attacker = attacker;

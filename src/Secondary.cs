@@ -228,7 +228,7 @@ namespace Bulma
                     hitEffectPrefab = Prefabs.Load<GameObject>("RoR2/Base/Golem/ExplosionGolem.prefab"),
                     isCrit = base.RollCrit(),
                     radius = 0.17f,
-                    procCoefficient = fireFrequency,
+                    procCoefficient = 1f,
                     smartCollision = true,
                     damageType = DamageType.IgniteOnHit
                 }.Fire();

@@ -156,7 +156,7 @@ namespace Bulma
             var animator = GetModelAnimator();
             if (!animator.GetBool("isMoving"))
             {
-                PlayAnimation("RPG", "FireRMG", "M1", duration);
+                PlayAnimation("FullBody, Override", "FireRMG", "M1", duration);
             }
 
             var rocket = childLocator.FindChild("rocket");
@@ -381,6 +381,14 @@ namespace Bulma
                 }
                 base.ProcessJump();
             }
+        }
+
+        public override void OnExit()
+        {
+            // The next main state starts with no loops, so stop the ones still playing.
+            if (engineOn != 0) AkSoundEngine.StopPlayingID(engineOn);
+            if (engineOnHigh != 0) AkSoundEngine.StopPlayingID(engineOnHigh);
+            base.OnExit();
         }
 
         /// <summary>

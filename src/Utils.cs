@@ -387,8 +387,7 @@ namespace Bulma
         }
         public static Material InstantiateMaterial(Color color, Texture tex, Color emColor, float emPower, Texture emTex, float normStr, Texture normTex)
         {
-            // Takes the first default material from the Commando body as the base. The normal
-            // strength is always 1, whatever normStr is.
+            // Takes the first default material from the Commando body as the base.
             Material m = UnityEngine.Object.Instantiate(RoR2.LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody").GetComponentInChildren<CharacterModel>().baseRendererInfos[0].defaultMaterial);
             if (m)
             {
@@ -397,7 +396,7 @@ namespace Bulma
                 m.SetColor("_EmColor", emColor);
                 m.SetFloat("_EmPower", emPower);
                 m.SetTexture("_EmTex", emTex);
-                m.SetFloat("_NormalStrength", 1f);
+                m.SetFloat("_NormalStrength", normStr);
                 m.SetTexture("_NormalTex", normTex);
                 return m;
             }

@@ -73,14 +73,15 @@ namespace Bulma.Tests
         }
 
         [Fact]
-        public void AKillByTwoBulmaBodiesRollsForEach()
+        public void AKillByTwoBulmaBodiesRollsOnceForEach()
         {
             CharacterBody body = NewRun();
             MainPlugin.dragonballPercentage.Value = 100;
             CharacterBody other = Game.Spawn(Survivor.bodyPrefab, new Vector3(1f, 0f, 0f));
             CharacterBody enemy = Game.SpawnEnemy(10f);
-            enemy.healthComponent.TakeDamage(new DamageInfo { attacker = other.gameObject, damage = 5f });
-            enemy.healthComponent.TakeDamage(new DamageInfo { attacker = body.gameObject, damage = 5f });
+            enemy.healthComponent.TakeDamage(new DamageInfo { attacker = other.gameObject, damage = 3f });
+            enemy.healthComponent.TakeDamage(new DamageInfo { attacker = body.gameObject, damage = 3f });
+            enemy.healthComponent.TakeDamage(new DamageInfo { attacker = body.gameObject, damage = 4f });
             Assert.Equal(2, enemy.GetComponents<BulmaDamageHolder>().Length);
             Assert.Equal(2, Lines("droplet").Length);
         }
