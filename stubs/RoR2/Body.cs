@@ -365,9 +365,9 @@ namespace RoR2
             public GameObject gameObject;
             public bool shouldActivate;
         }
-        public struct MeshReplacement { public Renderer renderer; }
-        public struct MinionSkinReplacement { public GameObject minionBodyPrefab; }
-        public struct ProjectileGhostReplacement { public GameObject projectilePrefab; }
+        public struct MeshReplacement { }
+        public struct MinionSkinReplacement { }
+        public struct ProjectileGhostReplacement { }
 
         public string nameToken;
         public Sprite icon;

@@ -409,7 +409,7 @@ namespace RoR2.UI
     {
         public struct SpritePosition
         {
-            public Vector3 zeroPosition, onePosition;
+            public Vector3 zeroPosition;
         }
 
         public SpritePosition[] spriteSpreadPositions;

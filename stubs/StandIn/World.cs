@@ -85,11 +85,6 @@ namespace StandIn
             foreach (Component c in live) if (!c.destroyed && c.gameObject.inWorld && c.gameObject.activeInHierarchy) Send(c, "Update");
         }
 
-        public static void Run(float seconds)
-        {
-            for (int i = 0, n = Ticks(seconds); i < n; i++) Tick();
-        }
-
         public static int Ticks(float seconds) => (int)Math.Round(seconds / Time.fixedDeltaTime);
 
         /// <summary>Ends every object of the run; prefabs, assets and persistent objects stay.</summary>
