@@ -20,7 +20,7 @@ namespace Bulma
     [BepInDependency("com.bepis.r2api.loadout", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("com.bepis.r2api.language", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("com.bepis.r2api.content_management", BepInDependency.DependencyFlags.HardDependency)]
-    [BepInPlugin("com.Garterio.Bulma", "Bulma", "1.0.1")]
+    [BepInPlugin(MODUID, MODNAME, VERSION)]
     [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.EveryoneNeedSameModVersion)]
     [BepInDependency("com.bepis.r2api.prefab", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("com.bepis.r2api.recalculatestats", BepInDependency.DependencyFlags.HardDependency)]
@@ -55,11 +55,11 @@ namespace Bulma
             // The Commando body is the template, so every component fetched below with
             // GetComponent already exists on the clone; only the model, hurtboxes, ragdoll and
             // skin pieces are added by hand.
-            GameObject gameObject = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Commando/CommandoBody.prefab").WaitForCompletion();
+            GameObject commandoPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Commando/CommandoBody.prefab").WaitForCompletion();
             // The final true registers the clone as a networked prefab, which the
             // NetworkCompatibility setting on this class expects so that every client builds the
             // same body.
-            characterPrefab = PrefabAPI.InstantiateClone(gameObject, "BulmaBody", true);
+            characterPrefab = PrefabAPI.InstantiateClone(commandoPrefab, "BulmaBody", true);
             characterPrefab.AddComponent<BulmaBehaviour>();
             // Local player authority lets the owning client drive this body's movement and state
             // machines instead of waiting on the server.
@@ -172,7 +172,7 @@ namespace Bulma
 
             // The Commando camera parameters are copied rather than shared, so changing the ideal
             // position here does not move the Commando's camera.
-            CharacterCameraParams characterCameraParams = UnityEngine.Object.Instantiate<CharacterCameraParams>(gameObject.GetComponent<CameraTargetParams>().cameraParams);
+            CharacterCameraParams characterCameraParams = UnityEngine.Object.Instantiate<CharacterCameraParams>(commandoPrefab.GetComponent<CameraTargetParams>().cameraParams);
             // A -5.2 z offset puts the camera 5.2 units behind the pivot.
             characterCameraParams.data.idealLocalCameraPos = new Vector3(0f, 0f, -5.2f);
 
@@ -193,45 +193,39 @@ namespace Bulma
             modelLocator.normalizeToFloor = false;
             modelLocator.preserveModel = false;
 
-            // CharacterModel is added to model, which is the same object the armature transform
-            // belongs to, so the GetComponent on gameObject2 below returns this same component.
             CharacterModel characterModel = model.AddComponent<CharacterModel>();
 
-            SkinnedMeshRenderer[] componentsInChildren = model.GetComponentsInChildren<SkinnedMeshRenderer>(true);
-            List<CharacterModel.RendererInfo> list = new List<CharacterModel.RendererInfo>();
-            for(int i = 0; i < componentsInChildren.Length; i++)
+            SkinnedMeshRenderer[] renderers = model.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+            List<CharacterModel.RendererInfo> rendererInfos = new List<CharacterModel.RendererInfo>();
+            for(int i = 0; i < renderers.Length; i++)
             {
                 // Renderers whose name contains "car" are left out of the base renderer infos, so
                 // the car's visibility is controlled by its own game object and not by skins or
                 // overlays.
-                if(!componentsInChildren[i].name.Contains("car"))
+                if(!renderers[i].name.Contains("car"))
                 {
-                    list.Add(
+                    rendererInfos.Add(
                         new CharacterModel.RendererInfo
                         {
-                            renderer = componentsInChildren[i],
-                            defaultMaterial = componentsInChildren[i].name.Contains("Outline") ? componentsInChildren[i].material : Utils.InstantiateMaterial(componentsInChildren[i].material.mainTexture),
+                            renderer = renderers[i],
+                            defaultMaterial = renderers[i].name.Contains("Outline") ? renderers[i].material : Utils.InstantiateMaterial(renderers[i].material.mainTexture),
                             defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On,
                             ignoreOverlays = false
                         });
                 }
             }
-            CharacterModel.RendererInfo[] componentsInChildrenNotCar = list.ToArray();
+            CharacterModel.RendererInfo[] baseRendererInfos = rendererInfos.ToArray();
             characterModel.body = bodyComponent;
-            characterModel.baseRendererInfos = componentsInChildrenNotCar;
+            characterModel.baseRendererInfos = baseRendererInfos;
             characterModel.autoPopulateLightInfos = true;
             characterModel.invisibilityCount = 0;
             characterModel.temporaryOverlays = new List<TemporaryOverlay>();
             // The main renderer is taken from the unfiltered array, so it can be a car renderer if
             // one comes first in the hierarchy; the model must have at least one skinned renderer
             // or this throws.
-            characterModel.mainSkinnedMeshRenderer = componentsInChildren[0];
+            characterModel.mainSkinnedMeshRenderer = renderers[0];
 
-            GameObject gameObject2 = ((Component)armature).gameObject;
-            CharacterModel characterModel2 = gameObject2.GetComponent<CharacterModel>();
-            ModelSkinController modelSkinController = gameObject2.AddComponent<ModelSkinController>();
-
-            ChildLocator component = gameObject2.GetComponent<ChildLocator>();
+            ModelSkinController modelSkinController = model.AddComponent<ModelSkinController>();
 
             LanguageAPI.Add("BULMABODY_DEFAULT_SKIN_NAME", "Youth");
             LanguageAPI.Add("BULMABODY_SKIN01_NAME", "Young");
@@ -239,9 +233,9 @@ namespace Bulma
 
             // The three skin definitions share the same non-car renderer infos and differ only in
             // their index, 0 to 2, which must match their order in the skins array below.
-            SkinDef skinDef = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(componentsInChildren, gameObject2, "BULMABODY_DEFAULT_SKIN_NAME", 0, componentsInChildrenNotCar));
-            SkinDef skinDef2 = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(componentsInChildren, gameObject2, "BULMABODY_SKIN01_NAME", 1, componentsInChildrenNotCar));
-            SkinDef skinDef3 = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(componentsInChildren, gameObject2, "BULMABODY_SKIN02_NAME", 2, componentsInChildrenNotCar));
+            SkinDef skinDef = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(renderers, model, "BULMABODY_DEFAULT_SKIN_NAME", 0, baseRendererInfos));
+            SkinDef skinDef2 = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(renderers, model, "BULMABODY_SKIN01_NAME", 1, baseRendererInfos));
+            SkinDef skinDef3 = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(renderers, model, "BULMABODY_SKIN02_NAME", 2, baseRendererInfos));
 
             // Skin order here is the order shown in the loadout: Youth, Young, Bunny.
             modelSkinController.skins = new SkinDef[3] { skinDef, skinDef2, skinDef3 };
@@ -275,33 +269,32 @@ namespace Bulma
             characterPrefab.GetComponent<Rigidbody>().mass = 100f;
 
             HurtBoxGroup hurtBoxGroup = model.AddComponent<HurtBoxGroup>();
-            List<HurtBox> list2 = new List<HurtBox>();
-            Collider[] componentsInChildren2 = model.GetComponentsInChildren<Collider>();
+            List<HurtBox> hurtBoxes = new List<HurtBox>();
             // Every collider already on the bundle model becomes a bullseye hurtbox on the precise
             // entity layer, and the last one visited ends up as the main hurtbox.
-            foreach(Collider collider in componentsInChildren2)
+            foreach(Collider collider in model.GetComponentsInChildren<Collider>())
             {
-                HurtBox item = collider.gameObject.AddComponent<HurtBox>();
+                HurtBox hurtBox = collider.gameObject.AddComponent<HurtBox>();
                 // Hurtboxes must sit on the precise entity layer for hit detection to find them.
-                item.gameObject.layer = LayerIndex.entityPrecise.intVal;
-                item.healthComponent = healthComponent;
-                item.isBullseye = true;
-                item.damageModifier = HurtBox.DamageModifier.Normal;
-                item.hurtBoxGroup = hurtBoxGroup;
-                item.indexInGroup = 0;
-                hurtBoxGroup.mainHurtBox = item;
+                hurtBox.gameObject.layer = LayerIndex.entityPrecise.intVal;
+                hurtBox.healthComponent = healthComponent;
+                hurtBox.isBullseye = true;
+                hurtBox.damageModifier = HurtBox.DamageModifier.Normal;
+                hurtBox.hurtBoxGroup = hurtBoxGroup;
+                hurtBox.indexInGroup = 0;
+                hurtBoxGroup.mainHurtBox = hurtBox;
                 hurtBoxGroup.bullseyeCount = 1;
-                list2.Add(item);
+                hurtBoxes.Add(hurtBox);
             }
 
-            hurtBoxGroup.hurtBoxes = list2.ToArray();
+            hurtBoxGroup.hurtBoxes = hurtBoxes.ToArray();
             // All ragdoll capsules share the game's ragdoll physics material so the body slides
             // and bounces like other corpses.
             PhysicMaterial ragdollMaterial = Addressables.LoadAssetAsync<PhysicMaterial>("RoR2/Base/Common/physmatRagdoll.physicMaterial").WaitForCompletion();
-            List<Transform> list3 = new List<Transform>();
+            List<Transform> bonesList = new List<Transform>();
             // Only transforms named in this list become ragdoll bones; a bone renamed in the model
             // file drops out of the ragdoll silently.
-            List<string> list4 = new List<string>
+            List<string> allowedBonesList = new List<string>
             {
                 "mixamorig:Hips",
                 "mixamorig:Spine",
@@ -326,108 +319,107 @@ namespace Bulma
                 "mixamorig:RightLeg",
                 "mixamorig:RightFoot"
             };
-            Transform[] componentsInChildren3 = model.GetComponentsInChildren<Transform>(true);
             // A parent bone has to be visited before its child for the child to find the parent's
             // Rigidbody and get a joint; GetComponentsInChildren returns parents first, so the
             // chain links up from the hips downward.
-            foreach(Transform transform in componentsInChildren3)
+            foreach(Transform bone in model.GetComponentsInChildren<Transform>(true))
             {
-                string name = transform.name;
-                if(list4.Contains(name))
+                string name = bone.name;
+                if(allowedBonesList.Contains(name))
                 {
-                    list3.Add(transform);
-                    GameObject gameObject3 = transform.gameObject;
+                    bonesList.Add(bone);
+                    GameObject boneObject = bone.gameObject;
                     // Ragdoll bones go on the ragdoll layer so their capsules stay out of the
                     // character's normal collision and hurtbox checks.
-                    gameObject3.layer = LayerIndex.ragdoll.intVal;
-                    if(!gameObject3.GetComponent<Rigidbody>())
+                    boneObject.layer = LayerIndex.ragdoll.intVal;
+                    if(!boneObject.GetComponent<Rigidbody>())
                     {
-                        gameObject3.AddComponent<Rigidbody>();
+                        boneObject.AddComponent<Rigidbody>();
                     }
 
-                    CapsuleCollider capsuleCollider = gameObject3.AddComponent<CapsuleCollider>();
+                    CapsuleCollider capsuleCollider = boneObject.AddComponent<CapsuleCollider>();
                     // The capsule is 0.04 by 0.45 in bone space, and the 1.25 model base scale
                     // enlarges it in the world.
                     capsuleCollider.radius = 0.04f;
                     capsuleCollider.height = 0.45f;
-                    ((Collider)capsuleCollider).material = ragdollMaterial;
-                    ((Collider)capsuleCollider).sharedMaterial = ragdollMaterial;
+                    capsuleCollider.material = ragdollMaterial;
+                    capsuleCollider.sharedMaterial = ragdollMaterial;
                     // Only bones whose parent already has a Rigidbody get a joint; the hips have
                     // no such parent and act as the root of the ragdoll.
-                    Rigidbody component2 = transform.parent.GetComponent<Rigidbody>();
-                    if(component2)
+                    Rigidbody parentBody = bone.parent.GetComponent<Rigidbody>();
+                    if(parentBody)
                     {
-                        CharacterJoint characterJoint = gameObject3.AddComponent<CharacterJoint>();
+                        CharacterJoint characterJoint = boneObject.AddComponent<CharacterJoint>();
                         // The anchor is configured automatically, so the joint keeps whatever pose
                         // the bones are in when it is created.
                         characterJoint.autoConfigureConnectedAnchor = true;
                         characterJoint.enablePreprocessing = true;
-                        characterJoint.connectedBody = component2;
+                        characterJoint.connectedBody = parentBody;
                     }
                 }
             }
 
             RagdollController ragdollController = model.AddComponent<RagdollController>();
-            ragdollController.bones = list3.ToArray();
-            ChildLocator component3 = model.GetComponent<ChildLocator>();
+            ragdollController.bones = bonesList.ToArray();
+            ChildLocator childLocator = model.GetComponent<ChildLocator>();
 
             // Weapon, skin and car meshes start hidden and are shown by the states or skins that
             // need them; each name must exist in the model's ChildLocator or FindChild returns
             // null and this line throws.
-            component3.FindChild("rpg").gameObject.SetActive(false);
-            component3.FindChild("rpgOutline").gameObject.SetActive(false);
-            component3.FindChild("rocket").gameObject.SetActive(false);
-            component3.FindChild("rocketOutline").gameObject.SetActive(false);
-            component3.FindChild("blaster").gameObject.SetActive(false);
-            component3.FindChild("blasterOutline").gameObject.SetActive(false);
-            component3.FindChild("young").gameObject.SetActive(false);
-            component3.FindChild("youngOutline").gameObject.SetActive(false);
-            component3.FindChild("bunny").gameObject.SetActive(false);
-            component3.FindChild("bunnyOutline").gameObject.SetActive(false);
-            Transform obj = component3.FindChild("car");
-            obj.gameObject.SetActive(false);
-            Transform transform3 = component3.FindChild("exhaustMuzzle");
+            childLocator.FindChild("rpg").gameObject.SetActive(false);
+            childLocator.FindChild("rpgOutline").gameObject.SetActive(false);
+            childLocator.FindChild("rocket").gameObject.SetActive(false);
+            childLocator.FindChild("rocketOutline").gameObject.SetActive(false);
+            childLocator.FindChild("blaster").gameObject.SetActive(false);
+            childLocator.FindChild("blasterOutline").gameObject.SetActive(false);
+            childLocator.FindChild("young").gameObject.SetActive(false);
+            childLocator.FindChild("youngOutline").gameObject.SetActive(false);
+            childLocator.FindChild("bunny").gameObject.SetActive(false);
+            childLocator.FindChild("bunnyOutline").gameObject.SetActive(false);
+            Transform car = childLocator.FindChild("car");
+            car.gameObject.SetActive(false);
+            Transform exhaustMuzzle = childLocator.FindChild("exhaustMuzzle");
             // The second particle renderer of the geyser prefab is cloned as the car's exhaust, so
             // the geyser prefab's renderer order must stay the same.
-            GameObject gameObject4 = Object.Instantiate<GameObject>(Prefabs.Load<GameObject>("RoR2/Base/Common/Props/Geyser.prefab").GetComponentsInChildren<ParticleSystemRenderer>()[1].gameObject,
-                transform3.position, Quaternion.identity);
-            ParticleSystemRenderer component4 = gameObject4.GetComponent<ParticleSystemRenderer>();
-            component4.material = Prefabs.Load<Material>("RoR2/Base/Common/VFX/matDustDirectionalDark.mat");
+            GameObject exhaust = Object.Instantiate<GameObject>(Prefabs.Load<GameObject>("RoR2/Base/Common/Props/Geyser.prefab").GetComponentsInChildren<ParticleSystemRenderer>()[1].gameObject,
+                exhaustMuzzle.position, Quaternion.identity);
+            ParticleSystemRenderer exhaustRenderer = exhaust.GetComponent<ParticleSystemRenderer>();
+            exhaustRenderer.material = Prefabs.Load<Material>("RoR2/Base/Common/VFX/matDustDirectionalDark.mat");
             // View alignment makes the exhaust particles face the camera.
-            component4.alignment = ParticleSystemRenderSpace.View;
-            gameObject4.transform.parent = transform3;
-            gameObject4.transform.localPosition = new Vector3(0.15f, 0.2f, 0.15f);
-            gameObject4.transform.localRotation = Quaternion.Euler(Vector3.forward * 270f);
+            exhaustRenderer.alignment = ParticleSystemRenderSpace.View;
+            exhaust.transform.parent = exhaustMuzzle;
+            exhaust.transform.localPosition = new Vector3(0.15f, 0.2f, 0.15f);
+            exhaust.transform.localRotation = Quaternion.Euler(Vector3.forward * 270f);
             // The y scale of 0.0047 flattens the cloned geyser plume into a short exhaust puff.
-            gameObject4.transform.localScale = new Vector3(0.15f, 0.0047f, 0.15f);
-            ParticleSystem.MainModule main = gameObject4.GetComponent<ParticleSystem>().main;
+            exhaust.transform.localScale = new Vector3(0.15f, 0.0047f, 0.15f);
+            ParticleSystem.MainModule main = exhaust.GetComponent<ParticleSystem>().main;
             main.simulationSpeed = 1.2f;
             // The Toolbot's left skate spark particles are the template for the car's road sparks.
-            GameObject gameObject5 = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Toolbot/ToolbotBody.prefab").WaitForCompletion().GetComponent<ModelLocator>().modelTransform.GetComponent<SkateSparks>().leftParticleSystem.gameObject;
+            GameObject sparksPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Toolbot/ToolbotBody.prefab").WaitForCompletion().GetComponent<ModelLocator>().modelTransform.GetComponent<SkateSparks>().leftParticleSystem.gameObject;
             for(int j = 0; j < 4; j++)
             {
                 // The false keeps these spark clones local and unnetworked, since they are only
                 // visual.
-                GameObject gameObject6 = PrefabAPI.InstantiateClone(gameObject5, "TankSprintSparks", false);
-                gameObject6.transform.SetParent(model.transform);
+                GameObject sparks = PrefabAPI.InstantiateClone(sparksPrefab, "TankSprintSparks", false);
+                sparks.transform.SetParent(model.transform);
                 switch(j)
                 {
                     case 1:
-                        gameObject6.transform.localPosition = new Vector3(0f, 0f, 0f);
+                        sparks.transform.localPosition = new Vector3(0f, 0f, 0f);
                         break;
                     case 2:
-                        gameObject6.transform.localPosition = new Vector3(0f, 0f, 0f);
+                        sparks.transform.localPosition = new Vector3(0f, 0f, 0f);
                         break;
                     case 3:
-                        gameObject6.transform.localPosition = new Vector3(0f, 0f, 0f);
+                        sparks.transform.localPosition = new Vector3(0f, 0f, 0f);
                         break;
                     case 4:
-                        gameObject6.transform.localPosition = new Vector3(0f, 0f, 0f);
+                        sparks.transform.localPosition = new Vector3(0f, 0f, 0f);
                         break;
                 }
                 // The spark driver is added to the car object, so its sparks follow the car when
                 // it is shown.
-                SkateSparks skateSparks = obj.gameObject.AddComponent<SkateSparks>();
+                SkateSparks skateSparks = car.gameObject.AddComponent<SkateSparks>();
                 // Stress above 4 starts the sparks, and emission reaches 400 particles at the
                 // stress cap of 16.
                 skateSparks.maxStress = 16f;
@@ -437,13 +429,13 @@ namespace Bulma
                 skateSparks.perpendicularTravelStressCoefficient = 22f;
                 skateSparks.maxEmissionRate = 400f;
                 skateSparks.landingStress = 4;
-                skateSparks.leftParticleSystem = gameObject6.GetComponent<ParticleSystem>();
+                skateSparks.leftParticleSystem = sparks.GetComponent<ParticleSystem>();
             }
             // The Car hitbox is 2 by 2.5 by 3 and is raised 0.8 so its bottom sits near the
             // model's feet.
             var hitbox = Utils.CreateHitbox("Car", model.transform, new Vector3(2f, 2.5f, 3f));
             hitbox.transform.localPosition = Vector3.up * 0.8f;
-            SkinnedMeshRenderer skinnedMeshRenderer = component3.FindChild("car").GetComponentInChildren<SkinnedMeshRenderer>();
+            SkinnedMeshRenderer skinnedMeshRenderer = childLocator.FindChild("car").GetComponentInChildren<SkinnedMeshRenderer>();
             // The car mesh gets its own material copy because it was left out of the renderer
             // infos above.
             skinnedMeshRenderer.material = Utils.InstantiateMaterial(skinnedMeshRenderer.material.mainTexture);
@@ -523,8 +515,8 @@ namespace Bulma
             // so the character can be spawned as an AI.
             GameObject characterMaster = PrefabAPI.InstantiateClone(Prefabs.Load<GameObject>("RoR2/Base/Commando/CommandoMonsterMaster.prefab"), "BulmaMaster", true);
             ContentAddition.AddMaster(characterMaster);
-            CharacterMaster component = characterMaster.GetComponent<CharacterMaster>();
-            component.bodyPrefab = characterPrefab;
+            CharacterMaster master = characterMaster.GetComponent<CharacterMaster>();
+            master.bodyPrefab = characterPrefab;
 
         }
         /// <summary>
