@@ -43,19 +43,19 @@ namespace Bulma
         {
             if (NetworkServer.active)
             {
-                List<ItemDef> notGotten = new List<ItemDef>();
-                notGotten.AddRange(Prefabs.dragonballs);
-                List<ItemDef> gotten = new List<ItemDef>();
-                // Despite its name, gotten starts full and loses each held type, so it ends up
-                // listing the missing orbs.
-                gotten.AddRange(notGotten);
+                List<ItemDef> allBalls = new List<ItemDef>();
+                allBalls.AddRange(Prefabs.dragonballs);
+                List<ItemDef> missing = new List<ItemDef>();
+                // Starts with every orb type and loses each held one, so it ends up listing the
+                // missing orbs.
+                missing.AddRange(allBalls);
                 bool got = false;
-                foreach (var ball in notGotten)
+                foreach (var ball in allBalls)
                 {
                     if (body.inventory.GetItemCount(ball) > 0)
                     {
                         got = true;
-                        gotten.Remove(ball);
+                        missing.Remove(ball);
                     }
                 }
                 if (got && body.masterObject)
@@ -65,7 +65,7 @@ namespace Bulma
                         body.masterObject.AddComponent<BulmaDragonBallHolder>();
                     }
                 }
-                if (gotten.Count == 0)
+                if (missing.Count == 0)
                 {
                     if (body.inventory)
                     {
@@ -93,25 +93,25 @@ namespace Bulma
                         var attacker = holder.attacker ? holder.attacker.GetComponent<CharacterBody>() : null;
                         if (attacker && attacker.inventory)
                         {
-                            List<ItemDef> notGotten = new List<ItemDef>();
-                            notGotten.AddRange(Prefabs.dragonballs);
-                            List<ItemDef> gotten = new List<ItemDef>();
-                            gotten.AddRange(notGotten);
-                            foreach (var ball in notGotten)
+                            List<ItemDef> allBalls = new List<ItemDef>();
+                            allBalls.AddRange(Prefabs.dragonballs);
+                            List<ItemDef> missing = new List<ItemDef>();
+                            missing.AddRange(allBalls);
+                            foreach (var ball in allBalls)
                             {
                                 if (attacker.inventory.GetItemCount(ball) > 0)
                                 {
-                                    gotten.Remove(ball);
+                                    missing.Remove(ball);
                                 }
                             }
                             // An attacker who already holds every orb type gets no drop.
-                            if (gotten.Count > 0)
+                            if (missing.Count > 0)
                             {
                                 // RangeInt gives 0 to 99, so a value of 0 never drops and 100 or
                                 // more always drops. The drop is one missing type, launched upward
                                 // at speed 20.
                                 if (RoR2Application.rng.RangeInt(0, 100) < MainPlugin.dragonballPercentage.Value)
-                                    PickupDropletController.CreatePickupDroplet(PickupCatalog.FindPickupIndex(gotten.Count == 1 ? gotten[0].itemIndex : gotten[RoR2Application.rng.RangeInt(0, gotten.Count)].itemIndex), damageReport.victimBody.corePosition, Vector3.up * 20);
+                                    PickupDropletController.CreatePickupDroplet(PickupCatalog.FindPickupIndex(missing.Count == 1 ? missing[0].itemIndex : missing[RoR2Application.rng.RangeInt(0, missing.Count)].itemIndex), damageReport.victimBody.corePosition, Vector3.up * 20);
                             }
                         }
                     }
@@ -138,8 +138,8 @@ namespace Bulma
                 }
             }
 
-            var component = self.GetComponent<BulmaBehaviour>();
-            if (component)
+            var behaviour = self.GetComponent<BulmaBehaviour>();
+            if (behaviour)
             {
                 if (self.body)
                 {
@@ -148,11 +148,11 @@ namespace Bulma
                         GameObject effect = Prefabs.carImpactSmall;
                         // With car health 30, a hit of 50 breaks the car and 50 - 30 = 20 passes
                         // through. A hit of 10 leaves the car at 20 and the hit is rejected.
-                        if (damageInfo.damage >= component.networkedCarHealth)
+                        if (damageInfo.damage >= behaviour.networkedCarHealth)
                         {
-                            damageInfo.damage -= component.networkedCarHealth;
+                            damageInfo.damage -= behaviour.networkedCarHealth;
                             // Uses the sync setter so clients see the broken car.
-                            component.NetworknetworkedCarHealth = 0;
+                            behaviour.NetworknetworkedCarHealth = 0;
                             self.body.RemoveBuff(Prefabs.car);
 
                             effect = Prefabs.Load<GameObject>("RoR2/Base/Toolbot/ImpactToolbotDashLarge.prefab");
@@ -160,7 +160,7 @@ namespace Bulma
                         }
                         else
                         {
-                            component.NetworknetworkedCarHealth = component.networkedCarHealth - damageInfo.damage;
+                            behaviour.NetworknetworkedCarHealth = behaviour.networkedCarHealth - damageInfo.damage;
                             damageInfo.rejected = true;
                         }
                         EffectManager.SimpleEffect(effect, damageInfo.position, Quaternion.identity, true);
