@@ -61,13 +61,12 @@ namespace Bulma
                 PlayAnimation("FullBody, Override", "FireSMG", "M1", duration + (0.2f / attackSpeedStat));
             }
 
-            Transform laserMuzzleTransform = childLocator.FindChild("laserMuzzle");
-            laserMuzzle = laserMuzzleTransform;
+            laserMuzzle = childLocator.FindChild("laserMuzzle");
             // If the model has no laserMuzzle child, no charge or laser effects are spawned, and
             // OnExit's null checks skip destroying them.
-            if (laserMuzzleTransform)
+            if (laserMuzzle)
             {
-                chargeEffect = Object.Instantiate(Prefabs.rayChargeEffect, laserMuzzleTransform.position, laserMuzzleTransform.rotation, laserMuzzleTransform);
+                chargeEffect = Object.Instantiate(Prefabs.rayChargeEffect, laserMuzzle.position, laserMuzzle.rotation, laserMuzzle);
                 ScaleParticleSystemDuration chargeScaler = chargeEffect.GetComponent<ScaleParticleSystemDuration>();
                 if (chargeScaler)
                 {

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using EntityStates.Commando;
 using EntityStates.Croco;
-using Random = RoR2.RoR2Application;
 using Image = UnityEngine.UI.Image;
 using Light = UnityEngine.Light;
 
@@ -106,11 +105,11 @@ namespace Bulma
             {
                 // Turns the body toward the aim's horizontal direction; aiming straight up or down
                 // gives zero and leaves facing unchanged.
-                Vector2 v1 = Util.Vector3XZToVector2XY(base.GetAimRay().direction);
-                if (v1 != Vector2.zero)
+                Vector2 aimDir = Util.Vector3XZToVector2XY(base.GetAimRay().direction);
+                if (aimDir != Vector2.zero)
                 {
-                    v1.Normalize();
-                    Vector3 newMoveVector = new Vector3(v1.x, 0f, v1.y).normalized;
+                    aimDir.Normalize();
+                    Vector3 newMoveVector = new Vector3(aimDir.x, 0f, aimDir.y).normalized;
                     characterDirection.moveVector = newMoveVector;
                 }
             }
@@ -193,7 +192,7 @@ namespace Bulma
             }
             AkSoundEngine.PostEvent(Sounds.Play_Bulma_RPG_Fire, gameObject);
             // RangeInt's max is exclusive, so 0 to 40 gives a 41 in 100 chance of the voice line.
-            if (Random.rng.RangeInt(0, 100) <= 40)
+            if (RoR2Application.rng.RangeInt(0, 100) <= 40)
             {
                 AkSoundEngine.PostEvent(Sounds.Play_Bulma_ATK, gameObject);
             }
@@ -204,11 +203,11 @@ namespace Bulma
             base.FixedUpdate();
             if (characterDirection)
             {
-                Vector2 v1 = Util.Vector3XZToVector2XY(base.GetAimRay().direction);
-                if (v1 != Vector2.zero)
+                Vector2 aimDir = Util.Vector3XZToVector2XY(base.GetAimRay().direction);
+                if (aimDir != Vector2.zero)
                 {
-                    v1.Normalize();
-                    Vector3 newMoveVector = new Vector3(v1.x, 0f, v1.y).normalized;
+                    aimDir.Normalize();
+                    Vector3 newMoveVector = new Vector3(aimDir.x, 0f, aimDir.y).normalized;
                     characterDirection.moveVector = newMoveVector;
                 }
             }
@@ -286,7 +285,7 @@ namespace Bulma
             // Cleared during the throw and restored in OnExit, which also runs on interruption.
             behaviour.canExecute = false;
 
-            if (Random.rng.RangeInt(0, 100) <= 40)
+            if (RoR2Application.rng.RangeInt(0, 100) <= 40)
             {
                 AkSoundEngine.PostEvent(Sounds.Play_Bulma_Skill, gameObject);
             }
@@ -404,9 +403,9 @@ namespace Bulma
         {
             // Toggling the model object runs OnDisable and OnEnable on its components before the
             // base death logic.
-            var renderer = GetModelTransform().gameObject;
-            renderer.SetActive(false);
-            renderer.SetActive(true);
+            var model = GetModelTransform().gameObject;
+            model.SetActive(false);
+            model.SetActive(true);
             base.OnEnter();
         }
     }

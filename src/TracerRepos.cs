@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace Bulma {
 	class TracerRepos : MonoBehaviour {
-        private GameObject obj;
+        private GameObject beam;
         private Tracer tracer;
 		private void OnEnable() {
 			tracer = GetComponent<Tracer>();
@@ -11,10 +11,10 @@ namespace Bulma {
 		private void Update() {
 			// Runs once per component: the first beam found is pushed 2 units forward on local z,
 			// and later beams are left alone.
-			if (!obj && tracer && tracer.beamObject) {
-				obj = tracer.beamObject;
-				var pos = obj.transform.localPosition;
-				obj.transform.localPosition = new Vector3(pos.x, pos.y, pos.z + 2);
+			if (!beam && tracer && tracer.beamObject) {
+				beam = tracer.beamObject;
+				var pos = beam.transform.localPosition;
+				beam.transform.localPosition = new Vector3(pos.x, pos.y, pos.z + 2);
 			}
 		}
 	}

@@ -278,7 +278,7 @@ namespace Bulma
 
         public static GameObject FindInActiveObjectByName(string name)
         {
-            var objs = Resources.FindObjectsOfTypeAll<Transform>() as Transform[];
+            var objs = Resources.FindObjectsOfTypeAll<Transform>();
             for (int i = 0; i < objs.Length; i++)
             {
                 // Skips engine-internal and hidden objects. Inactive scene objects are still
