@@ -57,13 +57,13 @@ namespace Bulma
 					if (allowedBonesList.Contains(boneName))
 					{
 						bonesList.Add(bone);
-                        GameObject gameObject = bone.gameObject;
-                        gameObject.layer = LayerIndex.ragdoll.intVal;
-                        if (!gameObject.GetComponent<Rigidbody>())
+                        GameObject boneObject = bone.gameObject;
+                        boneObject.layer = LayerIndex.ragdoll.intVal;
+                        if (!boneObject.GetComponent<Rigidbody>())
                         {
-                            gameObject.AddComponent<Rigidbody>();
+                            boneObject.AddComponent<Rigidbody>();
                         }
-                        CapsuleCollider capsuleCollider = gameObject.AddComponent<CapsuleCollider>();
+                        CapsuleCollider capsuleCollider = boneObject.AddComponent<CapsuleCollider>();
                         capsuleCollider.radius = radius;
                         capsuleCollider.height = height;
 						capsuleCollider.material = ragdollMat;
@@ -76,7 +76,7 @@ namespace Bulma
 
                         if (parentBody)
 						{
-                            CharacterJoint characterJoint = gameObject.AddComponent<CharacterJoint>();
+                            CharacterJoint characterJoint = boneObject.AddComponent<CharacterJoint>();
                             characterJoint.autoConfigureConnectedAnchor = true;
                             characterJoint.enablePreprocessing = true;
                             characterJoint.connectedBody = parentBody;
